@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using System.ServiceModel;
-using Torritix.Services.Ph.Ome.WCFResources;
 using PhoneHomeCapability.DataContracts;
 
 namespace Torritix.Services.Ph.Ome.PhomePluginWCFService

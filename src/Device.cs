@@ -1,7 +1,5 @@
 using System.Runtime.Serialization;
 using System.ServiceModel;
-using Torritix.Services.Ph.Ome.WCFResources;
-using PhoneHomeCapability.SharedLibrary;
 using PhoneHomeCapability.DataContracts;
 using System.Xml.Serialization;
 
@@ -64,10 +62,9 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
         /// <returns>device info in CSV format</returns>
         public string GetCSVFormattedString()
         {
-            // ToString on DeviceType gives the class name, not Name or DisplayValue, since
-            // DeviceType has no override here. A null DeviceType throws. Values are not quoted, so
-            // any comma in a field shifts the columns.
-            return string.Format("{0},{1},{2},{3},{4},{5},{6}", DeviceType.ToString(), Model, ServiceTag, DeviceName, OSName, OSRevision, CollectionStatus);
+            // A null DeviceType throws. Values are not quoted, so any comma in a field shifts the
+            // columns.
+            return string.Format("{0},{1},{2},{3},{4},{5},{6}", DeviceType.DisplayValue, Model, ServiceTag, DeviceName, OSName, OSRevision, CollectionStatus);
         }
 
         #endregion

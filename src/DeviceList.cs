@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Torritix.Services.Ph.Ome.WCFResources;
 using System.ServiceModel;
 using System;
 using PhoneHomeCapability.DataContracts;
-using PhoneHomeCapability.Helper;
 
 namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
 {

@@ -1,7 +1,5 @@
 using System.Runtime.Serialization;
 using System.ServiceModel;
-using Torritix.Ome.WebClientManager;
-using Torritix.Services.Ph.Ome.WCFResources;
 using PhoneHomeCapability.DataContracts;
 
 namespace Torritix.Services.Ph.Ome.PhomePluginWCFService

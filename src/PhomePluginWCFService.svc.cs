@@ -16,7 +16,6 @@ using Torritix.Services.PHome.Objects.Persistable;
 using Torritix.Services.PHome.Objects.Serviceable;
 using Torritix.Services.PHome.SharedLibrary;
 using Torritix.Services.PHome.Setting;
-using Torritix.Services.Ph.Ome.WebCaseGenerationETorritix;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -1532,7 +1531,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
                                 if (ApplicationSettings.EnableScheduleCollection)
                                 {
                                     sb.AppendLine("Group Name" + comma + "Compellent");
-                                    sb.AppendLine("LogCollection_Frequency_EqualLogic" + comma + coDevice.SchedulePolicy.CronString);
+                                    sb.AppendLine("LogCollection_Frequency_Compellent" + comma + coDevice.SchedulePolicy.CronString);
                                 }
                                 if (credential.RemoveCustomCredentials)
                                 {
@@ -2614,7 +2613,8 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
             {
                 this.LogWCFServiceError(ex, MethodBase.GetCurrentMethod().Name);
             }
-            DeviceList ret = new DeviceList() { Devices = res, TotalRecords = res.Count() };
+            var tempResult = res.Skip(skip).Take(take).ToList();
+            DeviceList ret = new DeviceList() { Devices = tempResult, TotalRecords = res.Count() };
             return ret;
         }
         #endregion

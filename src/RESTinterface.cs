@@ -1,6 +1,5 @@
 using System;
 using System.ServiceModel;
-using Torritix.Services.Ph.Ome.WCFResources;
 using PhoneHomeCapability.DataContracts;
 
 namespace Torritix.Services.Ph.Ome.PhomePluginWCFService

@@ -1,0 +1,7 @@
+namespace Torritix.Services.PHome.EmailManager
+{
+    public enum EmailSetupTemplate
+    {
+        RestFailure
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torritix.Services.PHome.Log.Enums
+{
+    public enum LogLevel
+    {
+        Error,
+        Info,
+        Verbose
+    }
+}
