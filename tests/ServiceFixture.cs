@@ -5,6 +5,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Torritix.Services.PHome.Jobs.PhomePluginWindowsService;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -21,6 +22,10 @@ namespace Tests
         /// What the SMTP and FTP servers printed, the mails received among it
         /// </summary>
         public static readonly StringBuilder ServerOutput = new StringBuilder();
+        /// <summary>
+        /// The service with its jobs, started as PHomeJobs starts it
+        /// </summary>
+        public static readonly JobsService Jobs = new JobsService();
         private Process mySmtpServer;
         private Process myFtpServer;
 
@@ -33,8 +38,9 @@ namespace Tests
             }
             Directory.CreateDirectory(Path.Combine(dataDir, "ftp"));
             Stubs.StandIns.Start();
-            mySmtpServer = StartServer("python3", "-u -m aiosmtpd -n -l 127.0.0.1:2525", 2525);
-            myFtpServer = StartServer("python3", "-u -m pyftpdlib -i 127.0.0.1 -p 2121 -d " + Path.Combine(dataDir, "ftp"), 2121);
+            mySmtpServer = StartServer("/usr/bin/python3", "-u -m aiosmtpd -n -l 127.0.0.1:2525", 2525);
+            myFtpServer = StartServer("/usr/bin/python3", "-u -m pyftpdlib -i 127.0.0.1 -p 2121 -d " + Path.Combine(dataDir, "ftp"), 2121);
+            Jobs.Start();
         }
 
         private static Process StartServer(string program, string arguments, int port)
@@ -79,6 +85,7 @@ namespace Tests
 
         public void Dispose()
         {
+            Jobs.Stop();
             Stubs.StandIns.Stop();
             foreach (var server in new[] { mySmtpServer, myFtpServer })
             {
