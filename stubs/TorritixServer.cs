@@ -6,21 +6,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
-using System.Threading;
 using System.Xml.Linq;
 
 namespace Stubs
 {
-    public class TorritixServer
+    public class TorritixServer : StandInServer
     {
         #region Fields
         private const long FIRST_CLIENT_ID = 1001;
         private const string INVALID_SERVICE_TAG = "InvalidServiceTag";
-        private string myPrefix;
-        private string myBasePath;
-        private HttpListener myListener;
-        private Thread myThread;
         private object myLock = new object();
         /// <summary>
         /// The registered client ids, each with the customer data last sent for it
@@ -34,75 +28,15 @@ namespace Stubs
         /// </summary>
         public static string UploadDir { get; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Uploads");
 
-        public TorritixServer(string prefix)
+        public TorritixServer(string prefix) : base(prefix)
         {
-            myPrefix = prefix;
-            myBasePath = new Uri(prefix).AbsolutePath;
         }
-
-        #region Start and stop
-        /// <summary>
-        /// Returns once listening; requests are answered on a background thread
-        /// </summary>
-        public void Start()
-        {
-            myListener = new HttpListener();
-            myListener.Prefixes.Add(myPrefix);
-            myListener.Start();
-            myThread = new Thread(Serve) { IsBackground = true, Name = GetType().Name };
-            myThread.Start();
-        }
-
-        public void Stop()
-        {
-            if (myListener != null)
-            {
-                myListener.Close();
-                myThread.Join(5000);
-                myListener = null;
-            }
-        }
-
-        private void Serve()
-        {
-            while (true)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = myListener.GetContext();
-                }
-                catch (Exception)
-                {
-                    // The listener was closed
-                    return;
-                }
-                try
-                {
-                    Handle(context);
-                }
-                catch (Exception ex)
-                {
-                    Console.WriteLine("{0}: {1} {2} failed: {3}", GetType().Name, context.Request.HttpMethod, context.Request.Url, ex.Message);
-                    try
-                    {
-                        Respond(context, 500, ex.Message);
-                    }
-                    catch (Exception responseException)
-                    {
-                        Console.WriteLine("{0}: could not answer: {1}", GetType().Name, responseException.Message);
-                    }
-                }
-            }
-        }
-        #endregion
 
         #region Requests
-        private void Handle(HttpListenerContext context)
+        protected override void Answer(HttpListenerContext context)
         {
             HttpListenerRequest request = context.Request;
-            string path = request.Url.AbsolutePath;
-            string name = path.StartsWith(myBasePath) ? path.Substring(myBasePath.Length).TrimEnd('/') : path;
+            string name = GetRelativePath(request);
             switch (request.HttpMethod + " " + name)
             {
                 case "GET ":
@@ -131,7 +65,7 @@ namespace Stubs
                     Upload(context);
                     break;
                 default:
-                    Respond(context, 404, "Not found: " + request.HttpMethod + " " + path);
+                    Respond(context, 404, "Not found: " + request.HttpMethod + " " + name);
                     break;
             }
         }
@@ -268,16 +202,6 @@ namespace Stubs
         {
             ConsoleDevice device = ConsoleData.LoadDevices().FirstOrDefault(item => string.Equals(item["ServiceTag"], serviceTag, StringComparison.OrdinalIgnoreCase));
             return device == null ? INVALID_SERVICE_TAG : device["Entitlement"];
-        }
-
-        private static void Respond(HttpListenerContext context, int statusCode, string text)
-        {
-            byte[] body = Encoding.UTF8.GetBytes(text);
-            context.Response.StatusCode = statusCode;
-            context.Response.ContentType = text.StartsWith("<") ? "text/xml; charset=utf-8" : "text/plain; charset=utf-8";
-            context.Response.ContentLength64 = body.Length;
-            context.Response.OutputStream.Write(body, 0, body.Length);
-            context.Response.Close();
         }
         #endregion
     }
