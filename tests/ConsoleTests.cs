@@ -65,11 +65,11 @@ namespace Tests
             var pm = PersistenceManager.GetInstance();
             if (pm.GetAssetForServiceTag("CMC0009") == null)
             {
-                pm.Update(new Asset() { ServiceTag = "CMC0009", DeviceId = 109, IPAddress = "127.0.0.19", Model = "VRTX CMC", DeviceType = "Chassis" });
+                pm.Update(new Asset() { ServiceTag = "CMC0009", DeviceId = 109, IPAddress = "127.0.0.19", Model = "VRTX CMC", DeviceType = "Chassis", DeviceModel = pm.FindDevicModelByName("CMCChassis") });
             }
             if (pm.GetAssetForServiceTag("GONE0099") == null)
             {
-                pm.Update(new Asset() { ServiceTag = "GONE0099", DeviceId = 999, IPAddress = "127.0.0.99", Model = "Retired", DeviceType = "Server" });
+                pm.Update(new Asset() { ServiceTag = "GONE0099", DeviceId = 999, IPAddress = "127.0.0.99", Model = "Retired", DeviceType = "Server", DeviceModel = pm.FindDevicModelByName("Windows") });
             }
 
             var devices = PhomePluginWCFService.Instance.GetAllSupportedDevices();
