@@ -126,6 +126,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
 
                 if (myWebResponse != null && myWebResponse.StatusCode == HttpStatusCode.OK)
                     connectStatus = true;
+                myWebResponse.Close();
 
                 return connectStatus;
             }
@@ -152,6 +153,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
 
                 if (myWebResponse != null && myWebResponse.StatusCode == HttpStatusCode.OK)
                     connectStatus = true;
+                myWebResponse.Close();
 
                 return connectStatus;
             }

@@ -46,6 +46,9 @@ namespace Tests
             Assert.Equal(OperationStatus.Succeeded, result.OperationStatus);
             Assert.Equal(RestErrorCode.Success, result.ResultCode);
             Assert.Equal("0", Settings.GetInstance().IsFreshInstall);
+            Assert.False(PhomePluginWCFService.Instance.ShowFirstTimeSetupDialog());
+            SystemCredential saved = PhomePluginWCFService.Instance.GetSystemCredentials();
+            Assert.Equal("admin **********", saved.UserName + " " + saved.Password);
 
             result = Save("operator", "0per@tor");
             Assert.Equal(OperationStatus.Failed, result.OperationStatus);

@@ -85,6 +85,7 @@ namespace Tests
             Assert.Equal(new[] { "N3048", "LOGS_UPLOADED" }, new[] { networking.Model, networking.CaseStatus });
 
             myService.SetInventoryEnabled(false);
+            Assert.False(myService.IsInventoryEnabled());
             networking.Model = "Changed";
             Jobs.Inventory.Run();
             mySettings.CollectInventory = true;

@@ -75,6 +75,10 @@ namespace Tests
             Assert.Equal(OperationStatus.Succeeded, myService.UpdatePluginPreferences(preferences));
             Assert.False(myService.InMaintenanceMode());
 
+            myService.SetDiagnosticsEnabled(!read.AutorunDiagnosticTools);
+            Assert.Equal(!read.AutorunDiagnosticTools, myService.IsDiagnosticsEnabled());
+            Assert.Equal(!read.AutorunDiagnosticTools, myService.GetPluginPreferences().AutorunDiagnosticTools);
+
             // An event storm set just now lasts EventStormMaintenanceModeHours, so it does not end yet
             AlertManager.InEventStormMaintenanceMode = true;
             Assert.False(AlertManager.ShouldExitEventStormMaintenanceMode());
