@@ -31,20 +31,19 @@ namespace Torritix.Services.PHome.Jobs.PhomePluginWindowsService
 
         #region Start and stop
         /// <summary>
-        /// Opens the service, subscribes its events, queues the saved pending diagnostics, starts the
+        /// Subscribes the service's events, opens the service, queues the saved pending diagnostics, starts the
         /// schedule and runs the inventory now and then every InventoryIntervalInMinutes
         /// </summary>
         public void Start()
         {
             PhomePluginWCFService service = PhomePluginWCFService.Instance;
-            myServiceHost = new ServiceHost(service);
-            myServiceHost.Open();
-
             service.TriggerGetInventoryJob += OnGetInventoryJob;
             service.TriggerRunDiagnosticsJob += OnRunDiagnosticsJob;
             service.TriggerScheduledDiags += OnScheduledDiags;
             service.TriggerLogFrequency += OnLogFrequency;
             service.TriggerAutoUpdateExe += OnAutoUpdateExe;
+            myServiceHost = new ServiceHost(service);
+            myServiceHost.Open();
 
             DiagnosticThreadPoolManager.Instance.QueueSavedPendingDiagnostics();
             OnScheduledDiags(this, EventArgs.Empty);
@@ -54,10 +53,11 @@ namespace Torritix.Services.PHome.Jobs.PhomePluginWindowsService
         }
 
         /// <summary>
-        /// Closes the service and stops the jobs; diagnostics still queued are dropped
+        /// Closes the service, then unsubscribes its events and stops the jobs; diagnostics still queued are dropped
         /// </summary>
         public void Stop()
         {
+            myServiceHost.Close();
             PhomePluginWCFService service = PhomePluginWCFService.Instance;
             service.TriggerGetInventoryJob -= OnGetInventoryJob;
             service.TriggerRunDiagnosticsJob -= OnRunDiagnosticsJob;
@@ -68,7 +68,6 @@ namespace Torritix.Services.PHome.Jobs.PhomePluginWindowsService
             myInventoryTimer.Dispose();
             Schedule.Stop();
             DiagnosticThreadPoolManager.Instance.ClearQueue();
-            myServiceHost.Close();
             Logger.GetInstance().LogEvent(GetType().Name, LogLevel.Info, "Stopped");
         }
         #endregion

@@ -19,7 +19,6 @@ namespace Stubs
             Console.WriteLine("Stand-ins serving; Ctrl+C stops them.");
             var stopped = new ManualResetEvent(false);
             Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stopped.Set(); };
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) => stopped.Set();
             stopped.WaitOne();
             StandIns.Stop();
             return 0;

@@ -68,7 +68,7 @@ namespace Tests
             var pm = PersistenceManager.GetInstance();
             if (pm.GetAssetForServiceTag("CMC0009") == null)
             {
-                pm.Update(new Asset() { ServiceTag = "CMC0009", DeviceId = 109, IPAddress = "127.0.0.19", Model = "VRTX CMC", DeviceType = "Chassis", DeviceModel = pm.FindDevicModelByName("CMCChassis") });
+                pm.Update(new Asset() { ServiceTag = "CMC0009", DeviceId = 109, IPAddress = "127.0.0.19", Model = "Chassis Controller 1000", DeviceType = "Chassis", DeviceModel = pm.FindDevicModelByName("CMCChassis") });
             }
             if (pm.GetAssetForServiceTag("GONE0099") == null)
             {

@@ -57,6 +57,12 @@ namespace Tests
         [Fact]
         public void UpdateSystemCredentialRunsTheInventory()
         {
+            SaveSystemCredential(false);
+            Jobs.Inventory.Run();
+            Asset removed = myStore.GetAssetForServiceTag("CMC0009");
+            myStore.Delete(myStore.FindGroupAssetPropertyMapper(removed.AssetID.ToString()));
+            myStore.Delete(removed);
+
             SaveSystemCredential(true);
             Assert.True(ServiceFixture.WaitFor(() => myStore.GetAssetForServiceTag("CMC0009") != null && !mySettings.IsPreFetching));
             var tags = new[] { "WIN0001", "LNX0002", "ESX0003", "DRC0004", "EQL0005", "CML0006", "MDS0007", "NET0008", "CMC0009" };
@@ -64,7 +70,7 @@ namespace Tests
                 string.Join(" ", tags.Select(tag => myStore.GetAssetForServiceTag(tag).DeviceModel.Name)));
             Asset chassis = myStore.GetAssetForServiceTag("CMC0009");
             var groupId = myStore.FindGroupAssetPropertyMapper(chassis.AssetID.ToString()).Group.GroupId;
-            Assert.Equal("109 127.0.0.19 VRTX CMC Chassis ProSupport PROACTIVE 1", string.Join(" ", chassis.DeviceId, chassis.IPAddress, chassis.Model,
+            Assert.Equal("109 127.0.0.19 Chassis Controller 1000 Chassis ProSupport PROACTIVE 1", string.Join(" ", chassis.DeviceId, chassis.IPAddress, chassis.Model,
                 chassis.DeviceType, chassis.WarrantyStatus, chassis.CaseStatus, groupId));
             Assert.Null(myStore.GetAssetForServiceTag("UPS0010"));
         }
@@ -82,7 +88,7 @@ namespace Tests
             networking.Model = "Changed";
             networking.CaseStatus = "LOGS_UPLOADED";
             Jobs.Inventory.Run();
-            Assert.Equal(new[] { "N3048", "LOGS_UPLOADED" }, new[] { networking.Model, networking.CaseStatus });
+            Assert.Equal(new[] { "Switch 3048", "LOGS_UPLOADED" }, new[] { networking.Model, networking.CaseStatus });
 
             myService.SetInventoryEnabled(false);
             Assert.False(myService.IsInventoryEnabled());

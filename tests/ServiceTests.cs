@@ -5,6 +5,7 @@ using System.Linq;
 using PhoneHomeCapability.DataContracts;
 using Torritix.Services.Ph.Ome.Persistence;
 using Torritix.Services.Ph.Ome.PhomePluginWCFService;
+using Torritix.Services.PHome.Common;
 using Torritix.Services.PHome.Common.Enums;
 using Torritix.Services.PHome.Objects.Persistable;
 using Torritix.Services.PHome.Setting;
@@ -172,10 +173,13 @@ namespace Tests
         [Fact]
         public void CloudUIInfoDecryptsTabsInOrder()
         {
+            myService.GetCloudUIInfo();
             var info = myService.GetCloudUIInfo();
 
             Assert.Equal(new[] { "http://localhost:8090/cloud/cases", "http://localhost:8090/cloud/devices" }, info.CloudUITabs.Select(tab => tab.TabUrl));
             Assert.Equal("test-cloud-key", info.CloudApiKey);
+            var stored = myStore.Get<CloudUITabs>().Single(tab => tab.TabOrder == 1);
+            Assert.Equal("http://localhost:8090/cloud/cases", PHomeEncryption.getInstance(Settings.DATA01).GetDecryptedString(stored.TabUrl));
         }
 
         [Fact]

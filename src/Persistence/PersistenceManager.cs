@@ -157,12 +157,16 @@ namespace Torritix.Services.Ph.Ome.Persistence
 
         #region Records
         /// <summary>
-        /// Every stored record of type T
+        /// Every stored record of type T; the cloud UI tabs as copies, which their callers decrypt
         /// </summary>
         public List<T> Get<T>()
         {
             lock (myLock)
             {
+                if (typeof(T) == typeof(CloudUITabs))
+                {
+                    return All<CloudUITabs>().Select(tab => new CloudUITabs() { TabOrder = tab.TabOrder, TabUrl = tab.TabUrl }).Cast<T>().ToList();
+                }
                 return All<T>().ToList();
             }
         }
