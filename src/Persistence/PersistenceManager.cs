@@ -88,8 +88,14 @@ namespace Torritix.Services.Ph.Ome.Persistence
             {
                 CreateSerializer().WriteObject(writer, myRecords);
             }
-            File.Copy(tempFile, myDataFile, true);
-            File.Delete(tempFile);
+            if (File.Exists(myDataFile))
+            {
+                File.Replace(tempFile, myDataFile, null);
+            }
+            else
+            {
+                File.Move(tempFile, myDataFile);
+            }
         }
 
         private IEnumerable<T> All<T>()
