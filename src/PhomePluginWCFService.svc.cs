@@ -168,7 +168,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
         {
             try
             {
-                return ourSettings.IsFreshInstall == "0";
+                return ourSettings.IsFreshInstall == "1";
             }
             catch (Exception ex)
             {
@@ -301,6 +301,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
             catch (Exception ex)
             {
                 this.LogWCFServiceError(ex, MethodBase.GetCurrentMethod().Name);
+                throw ex;
             }
 
             return res;
@@ -1182,6 +1183,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
             catch (Exception ex)
             {
                 this.LogWCFServiceError(ex, MethodBase.GetCurrentMethod().Name);
+                throw ex;
             }
             return res;
         }
@@ -2501,7 +2503,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
             catch (Exception ex)
             {
                 this.LogWCFServiceError(ex, MethodBase.GetCurrentMethod().Name);
-                return UserType.AdminUser; // In case we get an exception, defaulting to admin, else 151900_365077_that will not work.
+                return UserType.NormalUser; // In case we get an exception, the permissions are unknown: defaulting to a normal user.
             }
         }
 

@@ -10,9 +10,9 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
     public class InvalidOMEInstallation
     {
         /// <summary>
-        /// Message has no DataMember, so with DataContractSerializer it is not sent over the wire;
-        /// the client only gets it through GetMessage on the service side.
+        /// The error text, which the client receives with the fault.
         /// </summary>
+        [DataMember]
         public string Message { get; set; }
 
         [OperationContractAttribute]
@@ -28,9 +28,9 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
     public class WCGServerUnavailable
     {
         /// <summary>
-        /// Same rule as InvalidOMEInstallation: Message is not a data member and does not
-        /// serialize.
+        /// The error text, which the client receives with the fault.
         /// </summary>
+        [DataMember]
         public string Message { get; set; }
 
         [OperationContractAttribute]
@@ -46,8 +46,9 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
     public class WarrantyServiceUnavailable
     {
         /// <summary>
-        /// Not marked DataMember, so a client-side copy arrives with Message null.
+        /// The error text, which the client receives with the fault.
         /// </summary>
+        [DataMember]
         public string Message { get; set; }
 
         [OperationContractAttribute]
@@ -63,8 +64,9 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
     public class CaseServiceUnavailable
     {
         /// <summary>
-        /// Set before this object is returned or thrown, since the contract does not carry it.
+        /// The error text, which the client receives with the fault.
         /// </summary>
+        [DataMember]
         public string Message { get; set; }
  
 

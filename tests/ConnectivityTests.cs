@@ -22,8 +22,12 @@ namespace Tests
         [Fact]
         public void ConnectivityChecksReachTheServer()
         {
-            Assert.True(myService.CheckConnectivity());
-            Assert.True(myService.CheckOnlyInternetConnectivity());
+            // Three of each: a response left open keeps one of the two connections to the server
+            for (int check = 0; check < 3; check++)
+            {
+                Assert.True(myService.CheckConnectivity());
+                Assert.True(myService.CheckOnlyInternetConnectivity());
+            }
         }
 
         [Fact]

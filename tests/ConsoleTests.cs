@@ -42,10 +42,12 @@ namespace Tests
         [Fact]
         public void UpdateSystemCredentialSavesOnlyAnAdministrator()
         {
+            Settings.GetInstance().IsFreshInstall = "1";
+            Assert.True(PhomePluginWCFService.Instance.IsFreshInstall());
             SystemCredentialTestResult result = Save("admin", "Adm1n!Pass");
             Assert.Equal(OperationStatus.Succeeded, result.OperationStatus);
             Assert.Equal(RestErrorCode.Success, result.ResultCode);
-            Assert.Equal("0", Settings.GetInstance().IsFreshInstall);
+            Assert.False(PhomePluginWCFService.Instance.IsFreshInstall());
             Assert.False(PhomePluginWCFService.Instance.ShowFirstTimeSetupDialog());
             SystemCredential saved = PhomePluginWCFService.Instance.GetSystemCredentials();
             Assert.Equal("admin **********", saved.UserName + " " + saved.Password);
@@ -87,8 +89,8 @@ namespace Tests
         {
             Assert.Equal(OperationStatus.Succeeded, Save("admin", "Adm1n!Pass").OperationStatus);
 
-            // An unknown SID: the console answers 404, the failure is stored and GetUserType falls back to its default
-            Assert.Equal(UserType.AdminUser, PhomePluginWCFService.Instance.GetUserType("S-1-5-21-9999"));
+            // An unknown SID: the console answers 404, the failure is stored and GetUserType falls back to a normal user
+            Assert.Equal(UserType.NormalUser, PhomePluginWCFService.Instance.GetUserType("S-1-5-21-9999"));
             Assert.False(RestResult().IsSuccessful);
 
             // Saved credentials the console refuses: no devices, the failure is stored

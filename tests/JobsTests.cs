@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.Xml.Linq;
 using PhoneHomeCapability.DataContracts;
@@ -187,6 +188,22 @@ namespace Tests
             using (var factory = new ChannelFactory<IPhomePluginWCFService>(new BasicHttpBinding(), "http://localhost:8733/PhomePluginWCFService"))
             {
                 Assert.Equal("1.0.0.0", factory.CreateChannel().GetVersionNumber());
+            }
+        }
+
+        [Fact]
+        public void FaultDetailsCarryTheirMessage()
+        {
+            // A client reads a fault's detail as WCF sends it, through the DataContractSerializer
+            foreach (Type faultType in new[] { typeof(InvalidOMEInstallation), typeof(WCGServerUnavailable), typeof(WarrantyServiceUnavailable), typeof(CaseServiceUnavailable) })
+            {
+                object detail = Activator.CreateInstance(faultType);
+                faultType.GetProperty("Message").SetValue(detail, "No console found");
+                var serializer = new DataContractSerializer(faultType);
+                var stream = new MemoryStream();
+                serializer.WriteObject(stream, detail);
+                stream.Position = 0;
+                Assert.Equal("No console found", faultType.GetMethod("GetMessage").Invoke(serializer.ReadObject(stream), null));
             }
         }
     }
