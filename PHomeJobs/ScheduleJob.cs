@@ -111,23 +111,23 @@ namespace Torritix.Services.PHome.Jobs.PhomePluginWindowsService
                 lastTick = myLastTick;
                 myLastTick = now;
             }
-            foreach (var cronString in cronStrings)
+            foreach (var modelCronString in cronStrings)
             {
                 try
                 {
-                    CrontabSchedule schedule = CrontabSchedule.TryParse(cronString.Value);
+                    CrontabSchedule schedule = CrontabSchedule.TryParse(modelCronString.Value);
                     if (schedule == null || schedule.GetNextOccurrence(lastTick) > now)
                     {
                         continue;
                     }
-                    foreach (Asset asset in PersistenceManager.GetInstance().Get<Asset>().Where(item => item.DeviceModel != null && item.DeviceModel.Name == cronString.Key))
+                    foreach (Asset asset in PersistenceManager.GetInstance().Get<Asset>().Where(item => item.DeviceModel != null && item.DeviceModel.Name == modelCronString.Key))
                     {
                         DiagnosticThreadPoolManager.Instance.ExecutePendingDiagnostic(asset.ServiceTag, asset.DeviceModel.DeviceType.Name, "Scheduled");
                     }
                 }
                 catch (Exception ex)
                 {
-                    Logger.GetInstance().LogEvent(GetType().Name, LogLevel.Error, string.Format("Scheduled collection of {0} failed: {1}", cronString.Key, ex.Message));
+                    Logger.GetInstance().LogEvent(GetType().Name, LogLevel.Error, string.Format("Scheduled collection of {0} failed: {1}", modelCronString.Key, ex.Message));
                 }
             }
         }

@@ -1329,24 +1329,24 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
                             break;
                         case CredentialType.TorritixNetworking:
                             {
-                                DeviceModel idrac7Device = pm.FindDevicModelByName(CredentialType.TorritixNetworking.ToString());
+                                DeviceModel powerConnectDevice = pm.FindDevicModelByName(CredentialType.TorritixNetworking.ToString());
                                 if (!string.IsNullOrEmpty(credential.CronString) || (string.IsNullOrEmpty(credential.CronString) && ApplicationSettings.EnableScheduleCollection))
                                 {
-                                    idrac7Device.SchedulePolicy.CronString = HttpUtility.UrlDecode(credential.CronString);
+                                    powerConnectDevice.SchedulePolicy.CronString = HttpUtility.UrlDecode(credential.CronString);
                                 }
                                 // If user is not using internal credentials, create a new record in the database.
-                                if (idrac7Device.Credentials == null)
+                                if (powerConnectDevice.Credentials == null)
                                 {
-                                    idrac7Device.Credentials = new Credential();
+                                    powerConnectDevice.Credentials = new Credential();
                                 }
-                                idrac7Device.Credentials.UserName = HttpUtility.UrlDecode(credential.UserName);
+                                powerConnectDevice.Credentials.UserName = HttpUtility.UrlDecode(credential.UserName);
                                 if (credential.PasswordModified)
                                 {
-                                    idrac7Device.Credentials.Password = securityManager.GetEncryptedString(HttpUtility.UrlDecode(credential.Password));
+                                    powerConnectDevice.Credentials.Password = securityManager.GetEncryptedString(HttpUtility.UrlDecode(credential.Password));
                                 }
                                 if (credential.PowerConnectEnablePasswordModified)
                                 {
-                                    var enablePass = pm.GetDeviceModelProperty(idrac7Device, "EnablePassword");
+                                    var enablePass = pm.GetDeviceModelProperty(powerConnectDevice, "EnablePassword");
                                     if (enablePass == null)
                                     {
                                         enablePass = new DeviceProperties()
@@ -1356,20 +1356,20 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
                                         };
                                     }
                                     enablePass.Value = securityManager.GetEncryptedString(HttpUtility.UrlDecode(credential.PowerConnectEnablePassword));
-                                    DeviceModelPropertiesMapper deviceModelPropMapper = pm.FindDevicePropertyMapper(idrac7Device.Name);
+                                    DeviceModelPropertiesMapper deviceModelPropMapper = pm.FindDevicePropertyMapper(powerConnectDevice.Name);
                                     if (deviceModelPropMapper == null)
                                     {
                                         deviceModelPropMapper = new DeviceModelPropertiesMapper();
                                     }
-                                    deviceModelPropMapper.DeviceModel = idrac7Device;
+                                    deviceModelPropMapper.DeviceModel = powerConnectDevice;
                                     deviceModelPropMapper.DeviceProperty = enablePass;
                                     pm.Update<DeviceProperties>(enablePass);
                                     pm.Update<DeviceModelPropertiesMapper>(deviceModelPropMapper);
                                 }
 
-                                pm.Update<Credential>(idrac7Device.Credentials);
-                                pm.Update<SchedulePolicy>(idrac7Device.SchedulePolicy);
-                                pm.Update<DeviceModel>(idrac7Device);
+                                pm.Update<Credential>(powerConnectDevice.Credentials);
+                                pm.Update<SchedulePolicy>(powerConnectDevice.SchedulePolicy);
+                                pm.Update<DeviceModel>(powerConnectDevice);
 
                                 if (credential.IsLogFrequencyModified)
                                 {
@@ -1379,11 +1379,11 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
                                 if (ApplicationSettings.EnableScheduleCollection)
                                 {
                                     sb.AppendLine("Group Name" + comma + "TorritixNetworking");
-                                    sb.AppendLine("LogCollection_Frequency_TorritixNetworking" + comma + idrac7Device.SchedulePolicy.CronString);
+                                    sb.AppendLine("LogCollection_Frequency_TorritixNetworking" + comma + powerConnectDevice.SchedulePolicy.CronString);
                                 }
                                 if (credential.RemoveCustomCredentials)
                                 {
-                                    RemoveCustomCredentials(pm, idrac7Device);
+                                    RemoveCustomCredentials(pm, powerConnectDevice);
                                 }
                             }
                             break;
@@ -1990,10 +1990,10 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
                             {
                                 GroupAssetMapper mapperEntity = null;
                                 GroupInformation defaultGroup = pm.GetDefaultGroup();
-                                foreach (Asset ALoopassetOverview in dbAssets)
+                                foreach (Asset dbAsset in dbAssets)
                                 {
-                                    mapperEntity = pm.FindGroupAssetPropertyMapper(ALoopassetOverview.AssetID.ToString()) ?? new GroupAssetMapper();
-                                    mapperEntity.Asset = ALoopassetOverview;
+                                    mapperEntity = pm.FindGroupAssetPropertyMapper(dbAsset.AssetID.ToString()) ?? new GroupAssetMapper();
+                                    mapperEntity.Asset = dbAsset;
                                     mapperEntity.Group = defaultGroup;
                                     pm.Update<GroupAssetMapper>(mapperEntity);
                                 }
@@ -2390,32 +2390,32 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
 
         private void UpdateDeviceProperty(string newPropertyValue, string propertyName, PersistenceManager pm, Asset asset, PHomeEncryption dataProtection)
         {
-            DeviceProperties enablePass = pm.GetAssetProperty(asset, propertyName);
+            DeviceProperties deviceProperty = pm.GetAssetProperty(asset, propertyName);
 
-            if (enablePass == null)
+            if (deviceProperty == null)
             {
-                enablePass = new DeviceProperties()
+                deviceProperty = new DeviceProperties()
                 {
                     Name = propertyName,
                     IsEncrypted = true,
                 };
             }
-            enablePass.Value = dataProtection.GetEncryptedString(HttpUtility.UrlDecode(newPropertyValue));
+            deviceProperty.Value = dataProtection.GetEncryptedString(HttpUtility.UrlDecode(newPropertyValue));
             AssetPropertiesMapper propertyMapper = pm.FindAssetPropertyMapper(asset.AssetID.ToString());
             if (propertyMapper == null)
             {
                 propertyMapper = new AssetPropertiesMapper();
             }
             propertyMapper.Asset = asset;
-            propertyMapper.DeviceProperty = enablePass;
+            propertyMapper.DeviceProperty = deviceProperty;
             if (string.IsNullOrEmpty(newPropertyValue))
             {
                 pm.Delete<AssetPropertiesMapper>(propertyMapper);
-                pm.Delete<DeviceProperties>(enablePass);
+                pm.Delete<DeviceProperties>(deviceProperty);
             }
             else
             {
-                pm.Update<DeviceProperties>(enablePass);
+                pm.Update<DeviceProperties>(deviceProperty);
                 pm.Update<AssetPropertiesMapper>(propertyMapper);
             }
 
@@ -2698,7 +2698,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
         public void PersistPendingDiagnostics()
         {
             const string dllName = "PHomeJobs.dll";
-            const string typeNamespace = "Torritix.Services.PHome.Jobs.PhomePluginWindowsService.DiagnosticThreadPoolManager";
+            const string typeName = "Torritix.Services.PHome.Jobs.PhomePluginWindowsService.DiagnosticThreadPoolManager";
             Type diagnosticThreadPoolManager = null;
             object diagnosticThreadPoolManagerInstance = null;
             try
@@ -2708,7 +2708,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
                 Assembly phomePluginWindowsServiceAssembly = Assembly.LoadFrom(Path.Combine(installDir, dllName));
                 if (phomePluginWindowsServiceAssembly == null)
                     throw new Exception("Could not find DiagnosticThreadPool Manager Assembly");
-                diagnosticThreadPoolManager = phomePluginWindowsServiceAssembly.GetType(typeNamespace);
+                diagnosticThreadPoolManager = phomePluginWindowsServiceAssembly.GetType(typeName);
                 if (diagnosticThreadPoolManager == null)
                     throw new Exception("Could not Load DiagnosticThreadPool Manager Type");
                 PropertyInfo instanceProperty = diagnosticThreadPoolManager.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static);
@@ -2727,7 +2727,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
         public void ExecutePendingDiagnostics(Object serviceTag, object diagTool, object queueType)
         {
             const string dllName = "PHomeJobs.dll";
-            const string typeNamespace = "Torritix.Services.PHome.Jobs.PhomePluginWindowsService.DiagnosticThreadPoolManager";
+            const string typeName = "Torritix.Services.PHome.Jobs.PhomePluginWindowsService.DiagnosticThreadPoolManager";
             Type diagnosticThreadPoolManager = null;
             object diagnosticThreadPoolManagerInstance = null;
             try
@@ -2736,7 +2736,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
                 Assembly phomePluginWindowsServiceAssembly = Assembly.LoadFrom(Path.Combine(WebUtility.HtmlDecode(installDir), dllName));
                 if (phomePluginWindowsServiceAssembly == null)
                     throw new Exception("Could not find DiagnosticThreadPool Manager Assembly");
-                diagnosticThreadPoolManager = phomePluginWindowsServiceAssembly.GetType(typeNamespace);
+                diagnosticThreadPoolManager = phomePluginWindowsServiceAssembly.GetType(typeName);
                 if (diagnosticThreadPoolManager == null)
                     throw new Exception("Could not Load DiagnosticThreadPool Manager Type");
                 PropertyInfo instanceProperty = diagnosticThreadPoolManager.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static);
@@ -2993,12 +2993,12 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
                     {
                         foreach (var revertedDeviceModel in revertedDeviceModels)
                         {
-                            var groupCredForR = pm.GetGroupCredentailsByDeviceModel(groupId.ToString(), revertedDeviceModel.Name);
-                            if (groupCredForR != null)
+                            var groupCredentialMapper = pm.GetGroupCredentailsByDeviceModel(groupId.ToString(), revertedDeviceModel.Name);
+                            if (groupCredentialMapper != null)
                             {
-                                var cred = groupCredForR.Credential;
-                                var prop = groupCredForR.DeviceProperty;
-                                pm.Delete<GroupCredentialMapper>(groupCredForR);
+                                var cred = groupCredentialMapper.Credential;
+                                var prop = groupCredentialMapper.DeviceProperty;
+                                pm.Delete<GroupCredentialMapper>(groupCredentialMapper);
                                 if (cred != null)
                                 {
                                     pm.Delete<Credential>(cred);
@@ -3538,7 +3538,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
                 {
                     var credType = (PhoneHomeCapability.DataContracts.CredentialType)Enum.Parse(typeof(PhoneHomeCapability.DataContracts.CredentialType), item.Name, true);
                     var deviceType = item.DeviceType.Description;
-                    GroupAssetsDeviceModel groupDeviceModel = res.Find(item1 => (item1.CredentialType == credType && item1.DeviceType == deviceType));
+                    GroupAssetsDeviceModel groupDeviceModel = res.Find(entry => (entry.CredentialType == credType && entry.DeviceType == deviceType));
                     if (null == groupDeviceModel)
                     {
                         groupDeviceModel = new GroupAssetsDeviceModel()

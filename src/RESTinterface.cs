@@ -9,10 +9,10 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
     {
         public string modelType;
 
-        public ModelTypeEventArgs(string argVar)
+        public ModelTypeEventArgs(string modelType)
         {
             // The value is stored as given; null is not rejected.
-            modelType = argVar;
+            this.modelType = modelType;
         }
     }
 

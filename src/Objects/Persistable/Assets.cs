@@ -67,7 +67,7 @@ namespace Torritix.Services.PHome.Objects.Persistable
 
     #region Asset
     /// <summary>
-    /// The stored record of a device: one a device
+    /// The stored record of a device, one per device
     /// </summary>
     [DataContract]
     public class Asset : AssetOverview
