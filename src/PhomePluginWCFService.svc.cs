@@ -196,14 +196,12 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
         {
             try
             {
-                var isPreFetching = Settings.GetInstance().IsPreFetching;
-                var res = new PreFetchStatus()
+                return new PreFetchStatus()
                 {
-                    IsPreFetching = isPreFetching,
+                    IsPreFetching = Settings.GetInstance().IsPreFetching,
                     QueriedAssets = PhomePluginWCFService.QueriedAssets,
                     TotalAssets = PhomePluginWCFService.TotalAssets
                 };
-                return res;
             }
             catch (Exception ex)
             {
@@ -545,7 +543,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
         {
             try
             {
-                Proxy proxy = new Proxy()
+                return new Proxy()
                 {
                     Password = (ApplicationSettings.UseProxyAuthentication || !string.IsNullOrEmpty(ApplicationSettings.ProxyUserName)) ? "**********" : string.Empty,
                     PortNumber = ApplicationSettings.ProxyPortNumber,
@@ -554,7 +552,6 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
                     UserName = ApplicationSettings.ProxyUserName,
                     UseProxyAuthentication = ApplicationSettings.UseProxyAuthentication
                 };
-                return proxy;
             }
             catch (Exception ex)
             {
@@ -676,8 +673,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
             }
             ourLogger.LogEvent(typeof(PhomePluginWCFService).Name, LogLevel.Verbose, "windowDomainName=" + windowDomainName + ";windowUserName=" + windowUserName);
             ourLogger.LogEvent(typeof(PhomePluginWCFService).Name, LogLevel.Info, "Testing internet connectivity, trying to access " + Torritix.Services.PHome.Setting.Settings.GetInstance().PhoneHomeURL);
-            var result = configureProxy(proxy, windowUserName, windowDomainName);
-            return result;
+            return configureProxy(proxy, windowUserName, windowDomainName);
         }
 
         private void applyProxy(Proxy proxy, string windowUserName, string windowDomainName, string password)
@@ -1611,8 +1607,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
                     validator.BeginInvoke(credential, null, null);
                 }
                 ConfigurationUploader(sb);
-                OperationStatus result = OperationStatus.Succeeded;
-                return result;
+                return OperationStatus.Succeeded;
             }
             catch (Exception ex)
             {
@@ -1625,8 +1620,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
 
         private static void RemoveCustomCredentials(PersistenceManager pm, DeviceModel deviceModel)
         {
-            string errorMessage = string.Empty;
-            errorMessage = pm.DeleteCustomCredentials(deviceModel);
+            string errorMessage = pm.DeleteCustomCredentials(deviceModel);
             if (!string.IsNullOrEmpty(errorMessage))
             {
                 ourLogger.LogEvent(typeof(PhomePluginWCFService).Name, LogLevel.Error, string.Format("Error occured while updating cedentials for {0}. More details are: {1} ", deviceModel.Name, errorMessage));
@@ -1647,7 +1641,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
         {
             try
             {
-                Preferences prefs = new Preferences()
+                return new Preferences()
                 {
                     EmailNotificationEnabled = ApplicationSettings.SendEmail,
                     EmailPreferredLanguage = ApplicationSettings.PreferredLanguage,
@@ -1660,7 +1654,6 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
 
 
                 };
-                return prefs;
             }
             catch (Exception ex)
             {
@@ -1743,9 +1736,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
                 var customerInfo = myAlertManager.GetDefaultCustomerData();
                 myAlertManager.SendContactInfoToServer(customerInfo);
 
-                OperationStatus result = OperationStatus.Succeeded;
-
-                return result;
+                return OperationStatus.Succeeded;
             }
             catch (Exception ex)
             {
@@ -1773,13 +1764,11 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
         {
             try
             {
-                SystemCredential systemCredential = new SystemCredential()
+                return new SystemCredential()
                 {
                     UserName = ApplicationSettings.UserName,
                     Password = string.IsNullOrEmpty(ApplicationSettings.UserName) ? string.Empty : "**********"
                 };
-
-                return systemCredential;
             }
             catch (Exception ex)
             {
@@ -1792,7 +1781,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
         {
             try
             {
-                SmtpSettings smtpSettings = new SmtpSettings()
+                return new SmtpSettings()
                 {
                     Domain = ApplicationSettings.SmtpDomain,
                     Port = ApplicationSettings.SmtpPortNumber,
@@ -1801,8 +1790,6 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
                     Password = ApplicationSettings.SmtpPassword.Length == 0 ? string.Empty : "**********",
                     RequireSSL = ApplicationSettings.SmtpRequireSSL
                 };
-
-                return smtpSettings;
             }
             catch (Exception ex)
             {
@@ -2039,9 +2026,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
         {
             string listFileName = ConfigurationManager.AppSettings["ConfigurationFile"];
 
-            string strPath = null;
-
-            strPath = string.Format("{0}\\{1}", ourSettings.LogDir, listFileName);
+            string strPath = string.Format("{0}\\{1}", ourSettings.LogDir, listFileName);
             File.AppendAllText(strPath, sb.ToString());
         }
 
@@ -2376,10 +2361,9 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
                         break;
                 }
 
-                OperationStatus result = OperationStatus.Succeeded;
                 SingleDeviceValidationAsyncCall validator = new SingleDeviceValidationAsyncCall(PhoneHomeCapability.DeviceValidation.Instance.ValidateIndividualCredential);
                 validator.BeginInvoke(credential, deviceServiceTag, null, null);
-                return result;
+                return OperationStatus.Succeeded;
             }
             catch (Exception ex)
             {
@@ -2462,8 +2446,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
                 {
                     throw new Exception(string.Format("Asset for the serviceTag = {0} is null.", deviceServiceTag));
                 }
-                string errorMessage = string.Empty;
-                errorMessage = pm.DeleteCustomCredentials(asset);
+                string errorMessage = pm.DeleteCustomCredentials(asset);
                 if (!string.IsNullOrEmpty(errorMessage))
                 {
                     ourLogger.LogEvent(typeof(PhomePluginWCFService).Name, LogLevel.Error, string.Format("Error occured while updating cedentials for {0}. More details are: {1} ", asset.DeviceModel.Name, errorMessage));
@@ -2580,9 +2563,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
                 this.LogWCFServiceError(ex, MethodBase.GetCurrentMethod().Name);
             }
 
-            var tempResult = res.Skip(skip).Take(take).ToList();
-            DeviceList ret = new DeviceList() { Devices = tempResult, TotalRecords = res.Count() };
-            return ret;
+            return new DeviceList() { Devices = res.Skip(skip).Take(take).ToList(), TotalRecords = res.Count() };
         }
 
         public DeviceList GetProcessedDevicesForGroup(int skip, int take, int page, int pageSize, int groupId)
@@ -2617,9 +2598,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
             {
                 this.LogWCFServiceError(ex, MethodBase.GetCurrentMethod().Name);
             }
-            var tempResult = res.Skip(skip).Take(take).ToList();
-            DeviceList ret = new DeviceList() { Devices = tempResult, TotalRecords = res.Count() };
-            return ret;
+            return new DeviceList() { Devices = res.Skip(skip).Take(take).ToList(), TotalRecords = res.Count() };
         }
         #endregion
 
@@ -3312,14 +3291,13 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
                     shippingAddressType.State = shippingAddress.State;
                     shippingAddressType.Zip = shippingAddress.Zip;
                 }
-                CustomerHeaderType customerInfoToReturn = new CustomerHeaderType()
+                return new CustomerHeaderType()
                 {
                     CompanyName = ApplicationSettings.CompanyName,
                     PrimaryContact = primaryContactType,
                     SecondaryContact = secondaryContactType,
                     ShippingContact = shippingAddressType
                 };
-                return customerInfoToReturn;
             }
             catch (Exception ex)
             {
