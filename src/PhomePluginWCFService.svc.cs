@@ -835,7 +835,7 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
             {
                 ourLogger.LogEvent(typeof(PhomePluginWCFService).Name, LogLevel.Verbose, "Could not verify as GatewayTimeout or RequestTimeout.");
                 result.OperationStatus = OperationStatus.Failed;
-                result.ResultCode = (myWebResponse.StatusCode == HttpStatusCode.RequestTimeout) ? (ProxyTestResultCode)HttpStatusCode.RequestTimeout : (ProxyTestResultCode)HttpStatusCode.GatewayTimeout;
+                result.ResultCode = (myWebResponse.StatusCode == HttpStatusCode.RequestTimeout) ? ProxyTestResultCode.RequestTimeout : ProxyTestResultCode.GatewayTimeout;
                 result.Message = "Check network settings/Probable issue in reaching proxy server";
                 return result;
             }
@@ -1815,13 +1815,13 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
                 {
                     ApplicationSettings.SmtpDomain = HttpUtility.UrlDecode(creds.Domain);
                     ApplicationSettings.SmtpPortNumber = HttpUtility.UrlDecode(creds.Port);
-                    ApplicationSettings.UseSmtpAuthentication = Convert.ToBoolean(HttpUtility.UrlDecode(creds.UseSmtpAuthentication.ToString()));
+                    ApplicationSettings.UseSmtpAuthentication = creds.UseSmtpAuthentication;
                     ApplicationSettings.SmtpUserName = HttpUtility.UrlDecode(creds.UserName);
                     if (creds.PasswordModified)
                     {
                         ApplicationSettings.SmtpPassword = HttpUtility.UrlDecode(creds.Password).CreateSecureString();
                     }
-                    ApplicationSettings.SmtpRequireSSL = Convert.ToBoolean(HttpUtility.UrlDecode(creds.RequireSSL.ToString()));
+                    ApplicationSettings.SmtpRequireSSL = creds.RequireSSL;
                 }
             }
             catch (Exception ex)
@@ -1843,10 +1843,10 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
 
             string smtpDomain = HttpUtility.UrlDecode(creds.Domain);
             int smtpPortNumber = Convert.ToInt32(HttpUtility.UrlDecode(creds.Port));
-            bool useSmtpAuthentication = Convert.ToBoolean(HttpUtility.UrlDecode(creds.UseSmtpAuthentication.ToString()));
+            bool useSmtpAuthentication = creds.UseSmtpAuthentication;
             string smtpUserName = HttpUtility.UrlDecode(creds.UserName);
             string smtpPassword = creds.PasswordModified ? HttpUtility.UrlDecode(creds.Password) : ApplicationSettings.SmtpPassword.ConvertSecureStringToString();
-            bool requireSSL = Convert.ToBoolean(HttpUtility.UrlDecode(creds.RequireSSL.ToString()));
+            bool requireSSL = creds.RequireSSL;
 
             //We use sockets here to check if the requested IP/Port send data. This doesn't check the actual working of SMTP
             try
