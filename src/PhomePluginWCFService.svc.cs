@@ -1122,8 +1122,6 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
                     ShowOverwriteConfirmation = showOverwriteConfirmation
                 });
 
-                #region New Disagnostic change
-
                 var iDrac7DeviceModel = dbManager.FindDevicModelByName(CredentialType.IDrac7.ToString());
                 res.Add(new PhoneHomeCapability.DataContracts.DiagnosticCredentials()
                 {
@@ -1173,8 +1171,6 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
                     CronString = CMCChassisDevice.SchedulePolicy.CronString,
                     ShowOverwriteConfirmation = showOverwriteConfirmation
                 });
-
-                #endregion
             }
             catch (Exception ex)
             {
@@ -2732,7 +2728,6 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
             }
         }
 
-        #region Phase 2 changes
         public List<Torritix.Services.PHome.Objects.Persistable.ConnectivityResult> GetNetworkValidationTestReport()
         {
             try
@@ -3573,7 +3568,5 @@ namespace Torritix.Services.Ph.Ome.PhomePluginWCFService
 
             return res;
         }
-
-        #endregion
     }
 }
